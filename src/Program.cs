@@ -92,7 +92,7 @@ namespace ShellLinkCreator {
                         }
                         // For example, "C:\Tools\app.exe, App" with default folder "Links" gives
                         // "Links\App.lnk".
-                        string scFile = outPath + @"\" + shortCutItems[1] + ".lnk";
+                        string scFile = outPath + Path.DirectorySeparatorChar + shortCutItems[1] + ".lnk";
                         // An existing shortcut is never overwritten, so rerunning the tool only
                         // adds missing ones.
                         if (File.Exists(scFile)) {
