@@ -46,15 +46,15 @@ namespace ShellLinkCreator.Tests {
 
         [Fact]
         public void CreatesShortcutsWhereTheLinesPutThem() {
-            string target = Target();
+            string target = Hex(Encoding.Default.GetBytes(Target() + "\0"));
             Directory.CreateDirectory(Path.Combine(dir, "work"));
             Run("# a comment\n\n  Links\n\"app.exe\", App, My app\napp.exe, Other, %SLC_TEST_WORD% tool, work, More\n");
 
             string app = Hex(File.ReadAllBytes(Path.Combine(dir, "Links", "App.lnk")));
-            Assert.Contains(Hex(Encoding.Default.GetBytes(target + "\0")), app);
+            Assert.Contains(target, app);
             Assert.Contains(Hex(Encoding.Unicode.GetBytes("My app")), app);
             string other = Hex(File.ReadAllBytes(Path.Combine(dir, "More", "Other.lnk")));
-            Assert.Contains(Hex(Encoding.Default.GetBytes(target + "\0")), other);
+            Assert.Contains(target, other);
             Assert.Contains(Hex(Encoding.Unicode.GetBytes("Expanded tool")), other);
             Assert.Contains(Hex(Encoding.Unicode.GetBytes(Path.Combine(dir, "work"))), other);
         }
