@@ -33,7 +33,7 @@ namespace ShellLinkCreator {
                         continue;
                     }
                     string psc = shortCuts[i].Trim(new char[] { ' ', '\t' });
-                    if (psc.StartsWith("#", true, CultureInfo.InvariantCulture)) {
+                    if (psc.Length == 0 || psc.StartsWith("#", true, CultureInfo.InvariantCulture)) {
                         continue;
                     }
                     Log("Expanding environment variables if any...");
@@ -166,6 +166,6 @@ namespace ShellLinkCreator {
         /// </summary>
         static StreamWriter myLogWriter =
             new StreamWriter(@".\ShellLinkCreator_" +
-                DateTime.Now.ToString("ddMMyyyy_hhmmss") + ".txt", false);
+                DateTime.Now.ToString("ddMMyyyy_HHmmss") + ".txt", false);
     }
 }

@@ -48,7 +48,7 @@ namespace ShellLinkCreator.Tests {
         public void CreatesShortcutsWhereTheLinesPutThem() {
             string target = Hex(Encoding.Default.GetBytes(Target() + "\0"));
             Directory.CreateDirectory(Path.Combine(dir, "work"));
-            Run("# a comment\n\n  Links\n\"app.exe\", App, My app\napp.exe, Other, %SLC_TEST_WORD% tool, work, More\n");
+            Run("# a comment\n\n \t \n  Links\n\"app.exe\", App, My app\napp.exe, Other, %SLC_TEST_WORD% tool, work, More\n");
 
             string app = Hex(File.ReadAllBytes(Path.Combine(dir, "Links", "App.lnk")));
             Assert.Contains(target, app);
