@@ -8,7 +8,7 @@ namespace ShellLinkCreator {
         static void Main(string[] args) {
             Console.Title = "ShellLinkCreator - Created by Sam. Contact sam.rivers@mail.example";
             myLogWriter.AutoFlush = true;
-            WshShell mf = new WshShellClass();
+            WshShell shell = new WshShellClass();
             Console.WriteLine();
             myLogWriter.WriteLine();
             myLogWriter.WriteLine("Created by Sam. Contact sam.rivers@mail.example");
@@ -32,14 +32,14 @@ namespace ShellLinkCreator {
                     if (string.IsNullOrEmpty(shortCuts[i])) {
                         continue;
                     }
-                    string psc = shortCuts[i].Trim(new char[] { ' ', '\t' });
-                    if (psc.Length == 0 || psc.StartsWith("#", true, CultureInfo.InvariantCulture)) {
+                    string shortCutLine = shortCuts[i].Trim(new char[] { ' ', '\t' });
+                    if (shortCutLine.Length == 0 || shortCutLine.StartsWith("#", true, CultureInfo.InvariantCulture)) {
                         continue;
                     }
                     Log("Expanding environment variables if any...");
                     // Fields are target, shortcut name, description, working directory and output
                     // folder. A comma inside a path splits it into two fields.
-                    string[] shortCutItems = psc.Split(new char[] { ',' });
+                    string[] shortCutItems = shortCutLine.Split(new char[] { ',' });
                     for (int j = 0; j < shortCutItems.Length; j++) {
                         // Spaces, tabs and quotes are trimmed before expansion, so
                         // "%USERPROFILE%\Desktop" in quotes becomes the expanded path without
@@ -62,14 +62,14 @@ namespace ShellLinkCreator {
                             continue;
                         }
                     } else {
-                        Log("Creating shortcut for :: " + psc);
+                        Log("Creating shortcut for :: " + shortCutLine);
                         if (shortCutItems.Length < 2) {
-                            Log("Line not in desired format in shortcuts.txt :: " + psc + " :: Proceeding with next one...");
+                            Log("Line not in desired format in shortcuts.txt :: " + shortCutLine + " :: Proceeding with next one...");
                             continue;
                         }
                         if (!File.Exists(shortCutItems[0])) {
                             if (!Directory.Exists(shortCutItems[0])) {
-                                Log("The file/directory for which a shortcut has to be created does not exist :: " + psc + " :: Proceeding with next...");
+                                Log("The file/directory for which a shortcut has to be created does not exist :: " + shortCutLine + " :: Proceeding with next...");
                                 continue;
                             }
                         }
@@ -83,7 +83,7 @@ namespace ShellLinkCreator {
                         }
                         // This is null when no one-field folder line came earlier in the file.
                         if (string.IsNullOrEmpty(outPath)) {
-                            Log("Output path to create the shortcut is NULL or empty :: " + psc + " :: Proceeding with next...");
+                            Log("Output path to create the shortcut is NULL or empty :: " + shortCutLine + " :: Proceeding with next...");
                             continue;
                         }
                         if (!Directory.Exists(outPath)) {
@@ -99,12 +99,12 @@ namespace ShellLinkCreator {
                             Log("ShortCut already exists for :: " + Path.GetFullPath(scFile) + ". Proceeding with next..");
                             continue;
                         }
-                        IWshShortcut psh = (IWshShortcut)mf.CreateShortcut(scFile);
+                        IWshShortcut shortCut = (IWshShortcut)shell.CreateShortcut(scFile);
                         // Relative targets resolve against the current directory, not the list
                         // file's folder.
-                        psh.TargetPath = Path.GetFullPath(shortCutItems[0]);
+                        shortCut.TargetPath = Path.GetFullPath(shortCutItems[0]);
                         if (shortCutItems.Length >= 3 && !string.IsNullOrEmpty(shortCutItems[2])) {
-                            psh.Description = shortCutItems[2];
+                            shortCut.Description = shortCutItems[2];
                         }
                         else {
                             Log("No description given for :: " + shortCutItems[0]);
@@ -113,16 +113,16 @@ namespace ShellLinkCreator {
                         // saved without it.
                         if (shortCutItems.Length >= 4 && !string.IsNullOrEmpty(shortCutItems[3])) {
                             if (Directory.Exists(shortCutItems[3])) {
-                                psh.WorkingDirectory = Path.GetFullPath(shortCutItems[3]);
+                                shortCut.WorkingDirectory = Path.GetFullPath(shortCutItems[3]);
                             } else {
                                 Log("Working directory :: " + shortCutItems[3] + " :: specified for :: " + shortCutItems[0] + " :: do not exist.");
                             }
                         } else {
                             Log("No working directory given for :: " + shortCutItems[0]);
                         }
-                        psh.Save();
-                        psh = null;
-                        Log("Successfully Created shortcut for :: " + psc);
+                        shortCut.Save();
+                        shortCut = null;
+                        Log("Successfully Created shortcut for :: " + shortCutLine);
                         Log(null);
                     }
                 }
@@ -132,7 +132,7 @@ namespace ShellLinkCreator {
                 Log("Exception occured :: " + "\n" + "Message : " + e.Message + "\n" + "\n" + "StackTrace ::" + "\n" + "\t" + e.ToString());
             }
             finally {
-                mf = null;
+                shell = null;
                 Log(null);
                 Log("Press Enter to exit...");
                 // The log is closed before waiting for Enter, so the file is complete even if the
